@@ -1,13 +1,52 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace SerialPortOscilloscope
 {
     /// <summary>
-    /// Every test that touches Computer stands here: its static constructor runs once per process.
+    /// Every test that touches Computer stands here: its static constructor runs once per process,
+    /// so the made-up machine files are laid before its first use.
     /// </summary>
     public class ComputerTests
     {
+        private static readonly string Root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
+        static ComputerTests()
+        {
+            WriteFile("proc/cpuinfo",
+                "processor\t: 0\ncpu family\t: 6\nmodel\t\t: 158\nstepping\t: 10\n" +
+                "flags\t\t: fpu vme de pse tsc msr pae mce cx8 apic sep mtrr pge mca cmov pat pse36 clflush dts acpi mmx fxsr sse sse2 ss ht tm pbe\n\n" +
+                "processor\t: 1\ncpu family\t: 23\nmodel\t\t: 113\nstepping\t: 0\n" +
+                "flags\t\t: fpu vme de pse tsc msr pae mce cx8 apic sep mtrr pge mca cmov pat pse36 clflush mmx fxsr sse sse2 ht syscall nx\n\n");
+            WriteFile("proc/meminfo", "MemTotal:       16303096 kB\nMemFree:         8123456 kB\n");
+            WriteFile("sys/block/sda/device/model", "Samsung SSD 860\n");
+            WriteFile("sys/block/sdb/device/model", "WDC WD10EZEX    \n");
+            Environment.SetEnvironmentVariable("WMI_STUB_ROOT", Root);
+        }
+
+        private static void WriteFile(string path, string text)
+        {
+            path = Path.Combine(Root, path);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, text);
+        }
+
+        [Fact]
+        public void ReadsThisMachineThroughWmi()
+        {
+            // Second processor: EDX has fpu..apic (bits 0-9), sep..pse36 (11-17), clflush (19),
+            // mmx fxsr sse sse2 (23-26) and ht (28): 0x178BFBFF. EAX = stepping 0 | (113 & 0xF) << 4
+            // | 15 << 8 | (113 >> 4) << 16 | (23 - 15) << 20 = 0x00870F10.
+            Assert.Equal("178BFBFF00870F10", Computer.CpuID);
+            Assert.Equal("WDC WD10EZEX", Computer.DiskID);
+            Assert.Equal("16694370304", Computer.TotalPhysicalMemory);
+            Assert.NotEqual("unknow", Computer.IpAddress);
+            Assert.NotEqual("unknow", Computer.SystemType);
+            Assert.Equal(Environment.UserName, Computer.LoginUserName);
+            Assert.Equal(Environment.MachineName, Computer.ComputerName);
+        }
+
         [Fact]
         public void MachineNumberHashesEachGroupOfTheMacAddress()
         {
