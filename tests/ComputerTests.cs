@@ -1,16 +1,23 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Reflection;
+using Microsoft.Win32;
 using Xunit;
 
 namespace SerialPortOscilloscope
 {
     /// <summary>
     /// Every test that touches Computer stands here: its static constructor runs once per process,
-    /// so the made-up machine files are laid before its first use.
+    /// so the made-up machine files and registry keys are laid before its first use.
     /// </summary>
     public class ComputerTests
     {
+        private const string NetworkKey = "SYSTEM\\CurrentControlSet\\Control\\Network\\{4D36E972-E325-11CE-BFC1-08002BE10318}";
         private static readonly string Root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        private static readonly NetworkInterface[] Interfaces = NetworkInterface.GetAllNetworkInterfaces();
+        private static readonly string MacAddressAtStart;
 
         static ComputerTests()
         {
@@ -23,6 +30,12 @@ namespace SerialPortOscilloscope
             WriteFile("sys/block/sda/device/model", "Samsung SSD 860\n");
             WriteFile("sys/block/sdb/device/model", "WDC WD10EZEX    \n");
             Environment.SetEnvironmentVariable("WMI_STUB_ROOT", Root);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+
+            // Every interface here gets a key the code takes but the last, whose key it drops.
+            for (int i = 0; i < Interfaces.Length; i++)
+                WriteConnection(Interfaces[i], i < Interfaces.Length - 1 ? "USB\\VID_0BDA&PID_8153\\1" : "PCI\\VEN_8086&DEV_15B8\\3", 5);
+            MacAddressAtStart = Computer.MacAddress;
         }
 
         private static void WriteFile(string path, string text)
@@ -30,6 +43,15 @@ namespace SerialPortOscilloscope
             path = Path.Combine(Root, path);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, text);
+        }
+
+        private static void WriteConnection(NetworkInterface networkInterface, string pnpInstanceID, int mediaSubType)
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(NetworkKey + "\\" + networkInterface.Id + "\\Connection"))
+            {
+                key.SetValue("PnpInstanceID", pnpInstanceID);
+                key.SetValue("MediaSubType", mediaSubType, RegistryValueKind.DWord);
+            }
         }
 
         [Fact]
@@ -45,6 +67,38 @@ namespace SerialPortOscilloscope
             Assert.NotEqual("unknow", Computer.SystemType);
             Assert.Equal(Environment.UserName, Computer.LoginUserName);
             Assert.Equal(Environment.MachineName, Computer.ComputerName);
+        }
+
+        [Fact]
+        public void MacAddressIsTheLastInterfaceWhoseKeyIsTaken()
+        {
+            Assert.True(Interfaces.Length > 1);
+            Assert.Equal(Interfaces[Interfaces.Length - 2].GetPhysicalAddress().ToString(), MacAddressAtStart);
+        }
+
+        [Fact]
+        public void GetMacAddressClassifiesByBusPrefixAndMediaSubType()
+        {
+            NetworkInterface card = Interfaces[0];
+            string address = card.GetPhysicalAddress().ToString();
+            Func<string, int, string> macWith = (pnpInstanceID, mediaSubType) =>
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(NetworkKey, false);
+                if (pnpInstanceID != null)
+                    WriteConnection(card, pnpInstanceID, mediaSubType);
+                return (string)typeof(Computer).GetMethod("GetMacAddress", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            };
+
+            Assert.Equal("888888888888", macWith(null, 0));
+            Assert.Equal(address, macWith("PCI\\VEN_8086&DEV_15B8\\3", 0));
+            Assert.Equal(address, macWith("PCI\\VEN_8086&DEV_24FD\\3", 2));
+            Assert.Equal("888888888888", macWith("PCI\\VEN_8086&DEV_15B8\\3", 1));
+            Assert.Equal(address, macWith("BTH\\MS_BTHPAN\\7", 3));
+            Assert.Equal(address, macWith("USB\\VID_0BDA&PID_8153\\1", 1));
+            Assert.Equal(address, macWith("ROOT\\NET\\0000", 1));
+            Assert.Equal("888888888888", macWith("ROOT\\NET\\0000", 0));
+            Assert.Equal(address, macWith("PCI", 1));
+            Assert.Equal("888888888888", macWith("PCI", 0));
         }
 
         [Fact]
