@@ -184,15 +184,15 @@ namespace SerialPortOscilloscope
             {
                 //获取硬盘ID代码
                 string HDid = "";
-                ManagementClass mc2 = new ManagementClass("Win32_DiskDrive");
-                ManagementObjectCollection moc2 = mc2.GetInstances();
+                ManagementClass mc = new ManagementClass("Win32_DiskDrive");
+                ManagementObjectCollection moc = mc.GetInstances();
                 // As with the processor, the Model of the last drive listed is kept.
-                foreach (ManagementObject mo in moc2)
+                foreach (ManagementObject mo in moc)
                 {
                     HDid = (string)mo.Properties["Model"].Value;
                 }
-                moc2 = null;
-                mc2 = null;
+                moc = null;
+                mc = null;
                 return HDid;
             }
             catch
