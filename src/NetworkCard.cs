@@ -78,8 +78,8 @@ namespace SerialPortOscilloscope
             List<NetworkCard> networkCardList = new List<NetworkCard>();  //网卡
             // Each interface is classified by the PnpInstanceID and MediaSubType values under its
             // registry Connection key. Interfaces without that key are never added to the list.
-            NetworkInterface[] fNetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
-            foreach (NetworkInterface networkInterface in fNetworkInterfaces)
+            NetworkInterface[] networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
+            foreach (NetworkInterface networkInterface in networkInterfaces)
             {
                 string registryLocation = "SYSTEM\\CurrentControlSet\\Control\\Network\\{4D36E972-E325-11CE-BFC1-08002BE10318}\\" + 
                     networkInterface.Id + "\\Connection";
